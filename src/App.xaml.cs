@@ -1,0 +1,11 @@
+using Zenveren;
+namespace Zenveren
+{
+
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App
+    {
+    }
+}
