@@ -1,5 +1,5 @@
 using EvteniaCustomControls;
-using ImageFunctions;
+using static Zenveren.ImageFunctions;
 using System.Windows;
 using System.Windows.Controls;
 
