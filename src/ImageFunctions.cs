@@ -139,17 +139,15 @@ namespace Zenveren
                         + "."
                         + ((date.Hour * 60 * 60 + date.Minute * 60 + date.Second)).ToString("00000");
 
-                // This takes Month*60 where minutes would be expected, so files from one day with
-                // the same hour and second share a name.
                 case RenameFormat.CodeShort:
                     return "SPM_"
-                        + ((date.Hour * 60 * 60 + date.Month * 60 + date.Second)).ToString("00000");
+                        + ((date.Hour * 60 * 60 + date.Minute * 60 + date.Second)).ToString("00000");
 
                 // Taking mod 10000 folds hours 3 and later onto earlier values, e.g. 10800 becomes
                 // "0800", so names here collide more often.
                 case RenameFormat.CodeExtraShort:
                     return "SPM_"
-                        + ((date.Hour * 60 * 60 + date.Month * 60 + date.Second) % 10000).ToString("0000");
+                        + ((date.Hour * 60 * 60 + date.Minute * 60 + date.Second) % 10000).ToString("0000");
             }
 
             throw new Exception("Неизвестный формат.");
@@ -173,13 +171,12 @@ namespace Zenveren
             string newNameTmp = Path.GetDirectoryName(Path.GetFullPath(file)) + "\\" + newName + Path.GetExtension(file);
 
             // An existing target is never overwritten. The resolver may change the situation and
-            // ask for a retry, but the retry's result is discarded and null is returned either
-            // way.
+            // ask for a retry, whose result is returned; otherwise null is returned.
             if (File.Exists(newNameTmp))
             {
                 if ((problemResolver != null) && (problemResolver(file, format)))
                 {
-                    RenameImage(file, format, findAlso, problemResolver);                  
+                    return RenameImage(file, format, findAlso, problemResolver);                  
                 }
                 return null;
             }

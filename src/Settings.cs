@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Xml.Serialization;
 
@@ -27,8 +28,8 @@ namespace Zenveren
         public string[] SendToArchive = { ".nef", ".xmp" };
 
         /// <summary>
-        /// loadPath is not public, so XmlSerializer never writes or reads it. It is set only by
-        /// Load.
+        /// loadPath is not public, so XmlSerializer never writes or reads it. It is set by Load
+        /// and by a Save to a given path.
         /// </summary>
         private string loadPath;
         public string LoadPath { get { return loadPath; } }
@@ -47,20 +48,32 @@ namespace Zenveren
 
         private static readonly XmlSerializer serializer;
 
+        /// <summary>
+        /// Returns null when the file is missing or unreadable.
+        /// </summary>
         public static Settings Load(string path)
         {
-            Settings s = Deserialize(path);
+            Settings s;
+            try
+            {
+                s = Deserialize(path);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
             s.loadPath = path;
             return s;
         }
 
         /// <summary>
-        /// With no path given, this writes back to the loaded file. On an instance that was never
-        /// loaded, that path is null and the StreamWriter throws.
+        /// With no path given, this writes back to the file last loaded or saved to.
         /// </summary>
         public static void Save(Settings obj, string path = null)
         {
-            Serialize(path == null ? obj.loadPath : path, obj);
+            if (path != null)
+                obj.loadPath = path;
+            Serialize(obj.loadPath, obj);
         }
 
         public void Save(string path = null)
