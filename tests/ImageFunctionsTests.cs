@@ -48,7 +48,8 @@ namespace Zenveren.Tests
         }
 
         /// <summary>
-        /// The map with its paths as full paths of this machine, whatever separators the code joined them with.
+        /// The map with its paths as full paths of this machine, whatever separators the code
+        /// joined them with.
         /// </summary>
         private static Dictionary<string, string> Normalize(Dictionary<string, string> map)
         {
@@ -133,6 +134,21 @@ namespace Zenveren.Tests
             }, Normalize(moves));
             Assert.True(File.Exists(InFolder("SPM_205.37230.jpg")));
             Assert.True(File.Exists(InFolder("SPM_205.37230.xmp")));
+        }
+
+        [Fact]
+        public void RenameImageGoesThroughTheCompanionWhenOnlyItHasADate()
+        {
+            string file = NewPhoto("IMG_1", null);
+            ImageFunctions.ExifToolsDaemon.SetDateTaken(InFolder("IMG_1.xmp"), Taken);
+
+            var moves = ImageFunctions.RenameImage(file, RenameFormat.CodeLong, new[] { ".xmp" });
+
+            Assert.Equal(new Dictionary<string, string>
+            {
+                { InFolder("IMG_1.xmp"), InFolder("SPM_205.37230.xmp") },
+                { InFolder("IMG_1.jpg"), InFolder("SPM_205.37230.jpg") }
+            }, Normalize(moves));
         }
 
         [Fact]
