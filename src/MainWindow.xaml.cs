@@ -274,6 +274,9 @@ namespace Zenveren
                     // stored just above, so the options must be stored before MakeWork is called.
                     sender.MakeWork(files);
                 }
+                else
+                    // A cancelled page ends the organize chain: its next step waits on this widget.
+                    sender.WorkDone -= _stepDone;
                 HideOptions();
             };
             // Показать страницу
@@ -398,7 +401,7 @@ namespace Zenveren
             _locationChanges.Clear();
             // Only existing files are kept. Chain order: set date, then rename, then archive, then
             // sort. Each step subscribes _stepDone to the current widget and unsubscribes it when
-            // the next step starts.
+            // the next step starts, or WorkBegin does when its page is cancelled.
             _lastOrginizeFiles = spPath.CheckExists(e.Files, true);
             _stepDone = (sender2, args) => OrganizeRenameStep();
             setDate.WorkDone += _stepDone;
