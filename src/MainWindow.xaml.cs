@@ -97,6 +97,8 @@ namespace Zenveren
             rename.WorkDone += afterWork;
             setDate.WorkDone += afterWork;
             sort.WorkDone += afterWork;
+            // "Да, для всех" holds for one rename run only.
+            rename.WorkDone += (sender, args) => _isRenameAll = false;
         }
 
         #endregion
@@ -358,8 +360,8 @@ namespace Zenveren
                 _renameProblemResolver = (file, format) =>
                 {
                     // Collisions are resolved only for the date-based formats. Answering "Yes, for
-                    // all" sets _isRenameAll, and later collisions are then resolved without
-                    // asking. That flag is never reset.
+                    // all" sets _isRenameAll, and later collisions of that run are then resolved
+                    // without asking. The flag is reset when the run ends.
                     if (format == RenameFormat.CodeExtraShort || format == RenameFormat.Default || format == RenameFormat.CodeShort)
                     {
                         // 3 matches none of the dialog buttons. With "for all" already set, the
