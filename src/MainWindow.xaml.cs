@@ -277,8 +277,10 @@ namespace Zenveren
                     sender.MakeWork(files);
                 }
                 else
+                {
                     // A cancelled page ends the organize chain: its next step waits on this widget.
                     sender.WorkDone -= _stepDone;
+                }
                 HideOptions();
             };
             // Показать страницу
