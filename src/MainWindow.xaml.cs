@@ -41,7 +41,7 @@ namespace Zenveren
         /// </summary>
         private OptionsSet _someWidgetOptionsSet;
         private ImageFunctions.RenameProblemResolver _renameProblemResolver;
-        private string[] _lastOrginizeFiles;
+        private string[] _lastOrganizeFiles;
         private EventHandler _stepDone;
 
         #endregion
@@ -89,7 +89,7 @@ namespace Zenveren
             if ((Settings = Settings.Load("settings.xml")) == null)
                 (Settings = new Settings()).Save("settings.xml");
 
-            // The orginize widget gets no handler here because it does no file work itself. Its
+            // The organize widget gets no handler here because it does no file work itself. Its
             // steps run through the other four widgets, and each of them unblocks the UI when it
             // finishes.
             EventHandler afterWork = (sender, args) => PrepereAfterWork(sender as spFileWidget);
@@ -189,7 +189,7 @@ namespace Zenveren
         {
             // Blocks drops on every widget and blocks language changes while work runs. A language
             // change restarts the app and would cut the work off.
-            langSelector.IsEnabled = orginize.AllowDrop = setDate.AllowDrop = rename.AllowDrop = toArchive.AllowDrop = sort.AllowDrop = !isDropBlocked;
+            langSelector.IsEnabled = organize.AllowDrop = setDate.AllowDrop = rename.AllowDrop = toArchive.AllowDrop = sort.AllowDrop = !isDropBlocked;
         }
 
         private void ShowOptionsCompleted(object sender, EventArgs e)
@@ -398,18 +398,18 @@ namespace Zenveren
 
         #endregion
 
-        #region Orginize
+        #region Organize
 
-        private void OrginizeWorkBegin(object sender, spFileWidget.WorkBeginEventArgs e)
+        private void OrganizeWorkBegin(object sender, spFileWidget.WorkBeginEventArgs e)
         {
             _locationChanges.Clear();
             // Only existing files are kept. Chain order: set date, then rename, then archive, then
             // sort. Each step subscribes _stepDone to the current widget and unsubscribes it when
             // the next step starts, or WorkBegin does when its page is cancelled.
-            _lastOrginizeFiles = spPath.CheckExists(e.Files, true);
+            _lastOrganizeFiles = spPath.CheckExists(e.Files, true);
             _stepDone = (sender2, args) => OrganizeRenameStep();
             setDate.WorkDone += _stepDone;
-            WorkBegin(setDate, _lastOrginizeFiles, typeof(SetDateOptionsPage));
+            WorkBegin(setDate, _lastOrganizeFiles, typeof(SetDateOptionsPage));
         }
 
         private void OrganizeRenameStep()
@@ -417,7 +417,7 @@ namespace Zenveren
             setDate.WorkDone -= _stepDone;
             _stepDone = (sender, args) => OrganizeToArchiveStep();
             rename.WorkDone += _stepDone;
-            WorkBegin(rename, _lastOrginizeFiles, typeof(RenameOptionsPage));
+            WorkBegin(rename, _lastOrganizeFiles, typeof(RenameOptionsPage));
         }
 
         private void OrganizeToArchiveStep()
@@ -427,8 +427,8 @@ namespace Zenveren
             toArchive.WorkDone += _stepDone;
             // Rename changed file paths, so the list is remapped through _locationChanges before
             // archiving.
-            _lastOrginizeFiles = spPath.Update(_lastOrginizeFiles, _locationChanges, false);
-            WorkBegin(toArchive, _lastOrginizeFiles, typeof(ToArchiveOptionsPage));
+            _lastOrganizeFiles = spPath.Update(_lastOrganizeFiles, _locationChanges, false);
+            WorkBegin(toArchive, _lastOrganizeFiles, typeof(ToArchiveOptionsPage));
         }
 
         private void OrganizeSortStep()
@@ -438,8 +438,8 @@ namespace Zenveren
             sort.WorkDone += _stepDone;
             // Archiving may have moved some files away, so files that no longer exist at their
             // listed path are dropped before sorting.
-            _lastOrginizeFiles = spPath.CheckExists(_lastOrginizeFiles, true);
-            WorkBegin(sort, _lastOrginizeFiles, typeof(SortOptionsPage));
+            _lastOrganizeFiles = spPath.CheckExists(_lastOrganizeFiles, true);
+            WorkBegin(sort, _lastOrganizeFiles, typeof(SortOptionsPage));
         }
 
         private void OrganizeLastStep()
