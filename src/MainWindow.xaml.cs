@@ -92,7 +92,7 @@ namespace Zenveren
             // The organize widget gets no handler here because it does no file work itself. Its
             // steps run through the other four widgets, and each of them unblocks the UI when it
             // finishes.
-            EventHandler afterWork = (sender, args) => PrepereAfterWork(sender as spFileWidget);
+            EventHandler afterWork = (sender, args) => PrepareAfterWork(sender as spFileWidget);
             toArchive.WorkDone += afterWork;
             rename.WorkDone += afterWork;
             setDate.WorkDone += afterWork;
@@ -162,7 +162,7 @@ namespace Zenveren
                 {
                     // Both grids stay visible while the animation runs. The Completed handlers
                     // then hide whichever grid is off-screen.
-                    OptionsGrid.Visibility = ChoiceDrid.Visibility = Visibility.Visible;
+                    OptionsGrid.Visibility = ChoiceGrid.Visibility = Visibility.Visible;
                     _showOptionsAnimation.Begin();
                 }));
         }
@@ -171,7 +171,7 @@ namespace Zenveren
         {
             Dispatcher.Invoke(new Action(() =>
                 {
-                    OptionsGrid.Visibility = ChoiceDrid.Visibility = Visibility.Visible;
+                    OptionsGrid.Visibility = ChoiceGrid.Visibility = Visibility.Visible;
                     _hideOptionsAnimation.Begin();
                 }));
         }
@@ -194,13 +194,13 @@ namespace Zenveren
 
         private void ShowOptionsCompleted(object sender, EventArgs e)
         {
-            ChoiceDrid.Visibility = Visibility.Hidden;
+            ChoiceGrid.Visibility = Visibility.Hidden;
             OptionsGrid.Visibility = Visibility.Visible;
         }
 
         private void HideOptionsCompleted(object sender, EventArgs e)
         {
-            ChoiceDrid.Visibility = Visibility.Visible;
+            ChoiceGrid.Visibility = Visibility.Visible;
             OptionsGrid.Visibility = Visibility.Hidden;
         }
 
@@ -217,7 +217,7 @@ namespace Zenveren
                 }));
         }
 
-        private void PrepereAfterWork(spFileWidget sender)
+        private void PrepareAfterWork(spFileWidget sender)
         {
             Dispatcher.Invoke(new Action(() =>
                 {
