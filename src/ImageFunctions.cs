@@ -137,11 +137,11 @@ namespace Zenveren
                     return "SPM_"
                         + ((date.Year * 365 + date.Month * 30 + date.Day) % 1000).ToString("000")
                         + "."
-                        + ((date.Hour * 60 * 60 + date.Minute * 60 + date.Second)).ToString("00000");
+                        + (date.Hour * 60 * 60 + date.Minute * 60 + date.Second).ToString("00000");
 
                 case RenameFormat.CodeShort:
                     return "SPM_"
-                        + ((date.Hour * 60 * 60 + date.Minute * 60 + date.Second)).ToString("00000");
+                        + (date.Hour * 60 * 60 + date.Minute * 60 + date.Second).ToString("00000");
 
                 // Taking mod 10000 folds hours 3 and later onto earlier values, e.g. 10800 becomes
                 // "0800", so names here collide more often.
@@ -339,13 +339,11 @@ namespace Zenveren
 
             if (findAlso != null)
             {
-                Dictionary<string, string> tmp;
                 foreach (string alsoExt in findAlso)
                 {
                     if (Array.Exists(formats, ext => String.Compare(alsoExt, ext, StringComparison.OrdinalIgnoreCase) == 0))
                     {
-                        tmp = SortFile(Path.GetDirectoryName(file) + "\\" + Path.GetFileNameWithoutExtension(file) + alsoExt, archivePath, sortFormat);
-                        rename.AddRange(tmp);
+                        rename.AddRange(SortFile(Path.GetDirectoryName(file) + "\\" + Path.GetFileNameWithoutExtension(file) + alsoExt, archivePath, sortFormat));
                     }
                 }
             }
