@@ -1,4 +1,3 @@
-using Zenveren;
 namespace Zenveren
 {
 
