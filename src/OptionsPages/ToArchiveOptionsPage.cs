@@ -62,7 +62,7 @@ namespace Zenveren.OptionsPages
             return result;
         }
 
-        private void SetDateClick(object sender, RoutedEventArgs e)
+        private void ChangeArchiveFolderClick(object sender, RoutedEventArgs e)
         {
             // Starts from an empty path rather than the saved archive folder; an empty result
             // keeps the current path.
